@@ -19,10 +19,10 @@ namespace ppt2pdf
     		if(option.ToLower() == "pdf")
     			cOptions = preparePrinterOption(Format.PDF);
     		if(option.ToLower() == "" || option.ToLower() == "pdfa")
-    			cOptions = preparePrinterOption(Format.PDFA_IMG);
+    			cOptions = preparePrinterOption(Format.PDFA);
     		if(option.ToLower() == "jpg")
     		{
-    			cOptions = preparePrinterOption(Format.JPG);
+    			cOptions = preparePrinterOption(Format.JPEG);
     		}
     		cOptions.AutosaveFilename = Path.GetFileNameWithoutExtension(outputFile);
     		if(option.ToLower() == "jpg")

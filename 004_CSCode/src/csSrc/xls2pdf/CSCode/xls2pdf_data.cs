@@ -19,17 +19,17 @@ namespace xls2pdf
             clsPDFCreatorOptions cOption = null;
             if (option.ToLower() == "pdf")
             {
-                cOption = preparePrinterOption(Format.pdf);
+                cOption = preparePrinterOption(Format.PDF);
             }
 
             if (option.ToLower() == "" || option.ToLower() == "pdfa")
             {
-                cOption = preparePrinterOption(Format.pdfa);
+                cOption = preparePrinterOption(Format.PDFA);
             }
 
             if (option.ToLower() == "jpg")
             {
-                cOption = preparePrinterOption(Format.jpg);
+                cOption = preparePrinterOption(Format.JPEG);
             }
 
             cOption.AutosaveFilename = Path.GetFileNameWithoutExtension(outputFile);
