@@ -68,6 +68,7 @@ namespace Transform
             else
             {
                 if (_commandLineOptions.verbose) Util.log("無檔案");
+                IsDone = true;
             }
         }
         void executeThread()

@@ -79,8 +79,8 @@ namespace doc2pdf
                 if (_opt.verbose)
                 {
                     Util.log("無檔案");
-                    _done=true;
                 }
+                _done=true;
             }
         }
 
@@ -198,7 +198,6 @@ namespace doc2pdf
             Util.log("所有轉置工作完成");
 
             _pdfCreator.cClose();
-            Marshal.ReleaseComObject(_pdfCreator);
             _pdfCreator = null;
             GC.Collect();
             GC.WaitForPendingFinalizers();
