@@ -3,7 +3,6 @@
 // sends a page for the sheet, sized by its PageSetup, to the default printer. Legacy .xls isn't read.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Management;
 using System.Text.RegularExpressions;
