@@ -38,7 +38,7 @@ namespace NetOffice.ExcelApi
 
     public class Workbook
     {
-        static readonly XNamespace S = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+        static readonly XNamespace S = Worksheet.S;
         readonly OneBasedList<Worksheet> _sheets = new OneBasedList<Worksheet>();
 
         internal Workbook(string fileName)
@@ -58,9 +58,8 @@ namespace NetOffice.ExcelApi
 
     public class Worksheet
     {
-        static readonly XNamespace S = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+        internal static readonly XNamespace S = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
         static readonly XNamespace Xdr = "http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing";
-        static readonly XNamespace A = "http://schemas.openxmlformats.org/drawingml/2006/main";
         readonly string _fileName, _name;
         readonly Dictionary<int, double> _columnWidths = new Dictionary<int, double>(), _rowHeights = new Dictionary<int, double>();
         readonly double _defaultColumnWidth = 48, _defaultRowHeight = 15;

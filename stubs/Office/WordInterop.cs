@@ -61,7 +61,7 @@ namespace Microsoft.Office.Interop.Word
     public class _Document
     {
         static readonly XNamespace W = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
-        static readonly XNamespace Wp = "http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing";
+        internal static readonly XNamespace Wp = "http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing";
         readonly Application _application;
         readonly string _fileName, _ownerFile;
         readonly XDocument _xml;
@@ -131,7 +131,7 @@ namespace Microsoft.Office.Interop.Word
     // A floating shape (wp:anchor): its position from the page's edges and its extent, in points.
     public class Shape
     {
-        static readonly XNamespace Wp = "http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing";
+        static readonly XNamespace Wp = _Document.Wp;
         readonly XElement _anchor;
 
         internal Shape(XElement anchor)
