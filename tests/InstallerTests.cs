@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Configuration.Install;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -10,6 +11,9 @@ using Xunit;
 public class InstallerTests : IDisposable
 {
     const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+    // An older version for each installer, each under its own key: Mono keeps a key's values in the process that
+    // wrote them, and can't write them again once another process removed the key.
+    static readonly string[] Older = { "1.0.0", "1.1.0", "1.2.1" };
     readonly string[] _saved;
 
     public InstallerTests()
@@ -22,7 +26,7 @@ public class InstallerTests : IDisposable
     public void Dispose()
     {
         Remove("PDFCreator");
-        Remove("PDFCreator 1.0.0");
+        foreach (string version in Older) Remove("PDFCreator " + version);
         if (_saved != null) Register("PDFCreator", _saved[0], _saved[1]);
     }
 
@@ -59,13 +63,13 @@ public class InstallerTests : IDisposable
             return key.GetSubKeyNames().Any(n => n.Equals(name, StringComparison.OrdinalIgnoreCase));
     }
 
-    // The person at the terminal presses Enter once the uninstaller has finished.
-    class EnterAfterUninstall : TextReader
+    // Nobody is at the terminal: a read waits a minute for an Enter that doesn't come.
+    class NobodyAtTheTerminal : TextReader
     {
         public override int Read()
         {
-            for (int i = 0; i < 300 && Listed("PDFCreator 1.0.0"); i++) Thread.Sleep(100);
-            return '\n';
+            Thread.Sleep(60000);
+            return -1;
         }
     }
 
@@ -83,13 +87,24 @@ public class InstallerTests : IDisposable
         new xls2pdf.Installer1().Install(new Hashtable());
         Assert.Equal(new[] { "1.2.2", "kept" }, Entry("PDFCreator"));
 
-        Remove("PDFCreator");
-        Register("PDFCreator 1.0.0", "1.0.0", Uninstaller);
         TextReader input = Console.In;
-        Console.SetIn(new EnterAfterUninstall());
-        try { new doc2pdf.Installer1().Install(new Hashtable()); }
+        Console.SetIn(new NobodyAtTheTerminal());
+        try
+        {
+            Installer[] installers = { new doc2pdf.Installer1(), new xls2pdf.Installer1(), new ppt2pdf.Installer1() };
+            for (int i = 0; i < installers.Length; i++)
+            {
+                Installer installer = installers[i];
+                Remove("PDFCreator");
+                Register("PDFCreator " + Older[i], Older[i], Uninstaller);
+                DateTime started = DateTime.Now;
+                installer.Install(new Hashtable());
+                // The uninstaller has ended before the setup runs, with no one to press Enter.
+                Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(30), installer + " waited for the console");
+                Assert.False(Listed("PDFCreator " + Older[i]));
+                Assert.Equal(new[] { "1.2.2", Uninstaller }, Entry("PDFCreator"));
+            }
+        }
         finally { Console.SetIn(input); }
-        Assert.False(Listed("PDFCreator 1.0.0"));
-        Assert.Equal(new[] { "1.2.2", Uninstaller }, Entry("PDFCreator"));
     }
 }

@@ -66,7 +66,7 @@ namespace ppt2pdf
                                             appUnInsProcess.StartInfo.FileName = humeCommand;
                                             appUnInsProcess.StartInfo.UseShellExecute = false;
                                             appUnInsProcess.Start();
-                                            Console.Read();
+                                            appUnInsProcess.WaitForExit();
                                             
                                         }
                                         catch (System.Exception exc)
@@ -74,6 +74,7 @@ namespace ppt2pdf
                                             
                                         }
                                         installSoftware(softwareList[i]);
+                                        requiredVersionFound = true;
                                     }
                                     else if (softKey.GetValue("DisplayVersion").ToString() == "1.2.2")
                                     {

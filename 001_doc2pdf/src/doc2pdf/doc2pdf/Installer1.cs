@@ -80,16 +80,16 @@ namespace doc2pdf
                                                 deapp.StartInfo.FileName = uninstallCommand;
                                                 deapp.StartInfo.UseShellExecute = false;   //是否使用作業系統的Shell啟動
                                                 deapp.Start();
-                                                Console.Read();
+                                                deapp.WaitForExit();
                                             }
                                             catch (Exception)
                                             {
                                             }
 
                                             installSoftware(softwareList[i]);
+                                            checkPass = true;
                                         }
-
-                                        if (sfwDev.GetValue("DisplayVersion").ToString() == "1.2.2")
+                                        else if (sfwDev.GetValue("DisplayVersion").ToString() == "1.2.2")
                                         {
                                             checkPass = true;
                                         }

@@ -58,14 +58,15 @@ namespace xls2pdf
                                        
                                             process.Start();//解除不同版本的PDFCreator,哪裡知道Process.Start()可不用等待即向解除程式送出指令接續執行。結果以下指令被執行後，解除安裝的程式尚未執行就直接跳出。造成安裝錯誤。
                            
-                                            Console.Read();
+                                            process.WaitForExit();
 
                                         }
                                         catch (Exception)
                                         { }
                                         installSoftware(softwareList[i]);
+                                        noUpdate = true;
                                     }
-                                    if (uSoftkey.GetValue("DisplayVersion").ToString() == "1.2.2") noUpdate = true;
+                                    else if (uSoftkey.GetValue("DisplayVersion").ToString() == "1.2.2") noUpdate = true;
                                     break;
                                 }
                             }
