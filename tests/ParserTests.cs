@@ -56,6 +56,12 @@ public class ParserTests
             Assert.Contains(option, writer.ToString());
     }
 
+    [Fact]
+    public void CleanInput_removes_the_characters_outside_its_list()
+    {
+        Assert.Equal("a b[1].doc", doc2pdf.Util.CleanInput("a| b[1]\".doc"));
+    }
+
     [Theory]
     [InlineData("-x")]
     [InlineData("-t")]

@@ -93,7 +93,7 @@ namespace doc2pdf
         public static string CleanInput(string strIn)
         {
             // Replace invalid characters with empty strings.
-            return System.Text.RegularExpressions.Regex.Replace(strIn, @"[^\w\:.@-\\()-_ {}[]$#@!~%]", "");
+            return System.Text.RegularExpressions.Regex.Replace(strIn, @"[^\w\:.@-\\()-_ {}\[\]$#@!~%]", "");
         }
 
     }
