@@ -129,8 +129,8 @@ public class ConversionTests
         RunDoc2pdf(report, "pdf");
         Assert.Equal(new[] { "595 842" }, Files.PageSizes(Path.Combine(dir, "report.pdf")));
         Assert.Equal(before, File.ReadAllBytes(report));
-        // Word keeps the printed copy open (its owner file ~$…), but the copy itself is gone.
-        Assert.Equal(new[] { "report.docx", "report.pdf" }, Directory.GetFiles(dir).Select(Path.GetFileName).Where(f => !f.StartsWith("~$")).OrderBy(f => f));
+        // Word has quit: neither the copy nor Word's owner file ~$… is left.
+        Assert.Equal(new[] { "report.docx", "report.pdf" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f));
     }
 
     [Fact]

@@ -32,11 +32,17 @@ namespace doc2pdf
             Factory.Initialize();
             NetOffice.WordApi.Application application = new NetOffice.WordApi.Application ();
             application.DisplayAlerts=NetOffice.WordApi.Enums.WdAlertLevel.wdAlertsNone;
-            Document document = application.Documents.Open((object) _tempSourceFile);
+            try
+            {
+                Document document = application.Documents.Open((object) _tempSourceFile);
 
-            document.PrintOut ();
-            application.Quit ();
-            application.Dispose ();
+                document.PrintOut ();
+            }
+            finally
+            {
+                application.Quit ();
+                application.Dispose ();
+            }
         }
 
         private bool isWordClosed(string fileName)

@@ -94,12 +94,14 @@ namespace doc2pdf
                     Microsoft.Office.Interop.Word.Application oWD = new Microsoft.Office.Interop.Word.ApplicationClass();
                     oWD.ActivePrinter = printerName;
                     object oMissing = System.Reflection.Missing.Value;
+                    object oFalse = false;
                     object oFile = _tempSourceFile;
                     oWD.Visible = false;
 
                     Microsoft.Office.Interop.Word._Document oDoc = oWD.Documents.Open(ref oFile, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing);
                     Console.WriteLine("Printing PDF Document");
-                    oDoc.PrintOut(ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing);
+                    oDoc.PrintOut(ref oFalse, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing);
+                    oWD.Quit(ref oFalse, ref oMissing, ref oMissing);
                     }
                 catch (Exception)
                 {
