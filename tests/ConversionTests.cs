@@ -53,6 +53,14 @@ public class ConversionTests
         Run(Options(book, "xlsx", "pdf"), new xls2pdf.XLSTransformer());
         Assert.Equal(new[] { "595 842", "842 595", "842 1191", "1191 842", "1191 842", "1191 842" }, Files.PageSizes(Path.Combine(dir, "book.pdf")));
         Assert.Equal(new[] { "book.pdf", "book.xlsx" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f));
+
+        // A chart sheet isn't a worksheet: the run waits for no page of it.
+        string charts = Path.Combine(dir, "charts.xlsx");
+        Files.Workbook(charts, ("A1:C5", 0, 0, 0), (null, 0, 0, 0), ("A1:C5", 0, 0, 0));
+        var started = DateTime.Now;
+        Run(Options(charts, "xlsx", "pdf"), new xls2pdf.XLSTransformer());
+        Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(5), "waited for a page of the chart sheet");
+        Assert.Equal(new[] { "595 842", "595 842" }, Files.PageSizes(Path.Combine(dir, "charts.pdf")));
     }
 
     [Fact]

@@ -24,7 +24,7 @@ static class Files
     }
 
     // Each sheet: its used range, the width of its columns in characters (0: Excel's default) and,
-    // where it has one, a shape from column shapeFrom to column shapeTo (zero-based).
+    // where it has one, a shape from column shapeFrom to column shapeTo (zero-based). A null range: a chart sheet.
     public static void Workbook(string path, params (string range, double width, int shapeFrom, int shapeTo)[] sheets)
     {
         var parts = new System.Collections.Generic.List<(string, string)>();
@@ -34,6 +34,12 @@ static class Files
         {
             var s = sheets[i - 1];
             sheetList.Append($"<sheet name='S{i}' sheetId='{i}' r:id='rId{i}'/>");
+            if (s.range == null)
+            {
+                rels.Append($"<Relationship Id='rId{i}' Type='{R}/chartsheet' Target='chartsheets/sheet{i}.xml'/>");
+                parts.Add(($"xl/chartsheets/sheet{i}.xml", "<chartsheet xmlns='http://schemas.openxmlformats.org/spreadsheetml/2006/main'/>"));
+                continue;
+            }
             rels.Append($"<Relationship Id='rId{i}' Type='{R}/worksheet' Target='worksheets/sheet{i}.xml'/>");
             string cols = s.width > 0 ? $"<cols><col min='1' max='50' width='{s.width}'/></cols>" : "";
             string drawing = s.shapeTo > 0 ? "<drawing r:id='rId1'/>" : "";

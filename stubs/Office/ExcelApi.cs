@@ -1,6 +1,7 @@
 // Stand-in for Microsoft Excel driven through NetOffice (NetOffice.ExcelApi), which can't be had here.
 // It reads an .xlsx itself (sheets, used ranges, column widths, row heights, drawing shapes) and PrintOut
-// sends a page for the sheet, sized by its PageSetup, to the default printer. Legacy .xls isn't read.
+// sends a page for the sheet, sized by its PageSetup, to the default printer. Chart sheets count among Sheets
+// but not among Worksheets, as in Excel. Legacy .xls isn't read.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,6 +41,8 @@ namespace NetOffice.ExcelApi
     {
         static readonly XNamespace S = Worksheet.S;
         readonly OneBasedList<Worksheet> _sheets = new OneBasedList<Worksheet>();
+        // Every sheet, chart sheets too; a chart sheet stands here by its part name, and nothing prints it.
+        readonly OneBasedList<object> _allSheets = new OneBasedList<object>();
 
         internal Workbook(string fileName)
         {
@@ -48,11 +51,17 @@ namespace NetOffice.ExcelApi
             foreach (XElement sheet in package.Part("xl/workbook.xml").Descendants(S + "sheet"))
             {
                 string part = targets[(string)sheet.Attribute(OfficePackage.R + "id")];
+                if (part.StartsWith("xl/chartsheets/"))
+                {
+                    _allSheets.Add(part);
+                    continue;
+                }
                 _sheets.Add(new Worksheet(package, part, System.IO.Path.GetFileName(fileName), (string)sheet.Attribute("name")));
+                _allSheets.Add(_sheets[_sheets.Count]);
             }
         }
 
-        public OneBasedList<Worksheet> Sheets { get { return _sheets; } }
+        public OneBasedList<object> Sheets { get { return _allSheets; } }
         public OneBasedList<Worksheet> Worksheets { get { return _sheets; } }
     }
 

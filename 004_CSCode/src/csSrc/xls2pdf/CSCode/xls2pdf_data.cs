@@ -58,7 +58,7 @@ namespace xls2pdf
 
             Workbook book = excel.Workbooks.Open(_tempSourceFile);
             Range range = null;
-            int worksheetCount = book.Sheets.Count;
+            int worksheetCount = book.Worksheets.Count;
             
             for (int i = 0; i < worksheetCount; i++)
             {
@@ -151,9 +151,9 @@ namespace xls2pdf
 
                     Thread.Sleep(250); //暫停以避免PDF檔同名
                 }
-                catch
+                catch (Exception ex)
                 {  //依常理，這行不應該被執行的
-
+                    Util.log("工作表【" + (i + 1) + "】轉置失敗：" + ex.Message);
                 }
             }
             
