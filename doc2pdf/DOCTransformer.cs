@@ -34,7 +34,7 @@ namespace doc2pdf
             application.DisplayAlerts=NetOffice.WordApi.Enums.WdAlertLevel.wdAlertsNone;
             try
             {
-                Document document = application.Documents.Open((object) _tempSourceFile);
+                Document document = application.Documents.Open(_tempSourceFile);
 
                 document.PrintOut ();
             }

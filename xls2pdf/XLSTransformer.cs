@@ -41,13 +41,13 @@ namespace xls2pdf
                 cOption.OnePagePerFile = 1;
             }
             
-            ((_clsPDFCreator)_pdfCreator).cOptions = cOption;
+            _pdfCreator.cOptions = cOption;
 
 
             File.Copy(sourceFile, _tempSourceFile);
             Util.log("=============================================");
             Util.log("開始轉置：" + sourceFile + " => " + outputFile);
-            ((_clsPDFCreator)_pdfCreator).cPrinterStop = true;
+            _pdfCreator.cPrinterStop = true;
             
 
             LateBindingApi.Core.Factory.Initialize();
@@ -96,12 +96,12 @@ namespace xls2pdf
                         int tmpR = (int)shape.Left + (int)shape.Width;
                         int tmpB = (int)shape.Top + (int)shape.Height;
 
-                        if (tmpR > (int)tmpRight)
+                        if (tmpR > tmpRight)
                         {
                             tmpRight = tmpR;
                         }
 
-                        if (tmpB > (int)tmpBottom)
+                        if (tmpB > tmpBottom)
                         {
                             tmpBottom = tmpB;
                         }
@@ -160,7 +160,7 @@ namespace xls2pdf
 
             // 使用較長的時間做 timeout 以回應針對所有工作表的處理等待時間
             int timeout = 5000;  // 單位為 1/1000 秒
-            while (((_clsPDFCreator)_pdfCreator).cCountOfPrintjobs < worksheetCount && timeout > 0)
+            while (_pdfCreator.cCountOfPrintjobs < worksheetCount && timeout > 0)
             { System.Threading.Thread.Sleep(1000); timeout -= 1000; transformManager.resetTimeOut(); }
 
             excel.Quit();
@@ -168,11 +168,11 @@ namespace xls2pdf
             // 前面如果沒有等待足夠時間，這時結束完成的檔案會不完整。
             Util.log("開始合併檔案");
             transformManager.resetTimeOut();
-            ((_clsPDFCreator)_pdfCreator).cCombineAll();
+            _pdfCreator.cCombineAll();
 
             Util.log("開始列印");
             transformManager.resetTimeOut();
-            ((_clsPDFCreator)_pdfCreator).cPrinterStop = false;
+            _pdfCreator.cPrinterStop = false;
 
         }
         //override the function to increase performence

@@ -13,14 +13,6 @@ using System.Threading;
 
 namespace PDFCreator
 {
-    public interface _clsPDFCreator
-    {
-        clsPDFCreatorOptions cOptions { get; set; }
-        bool cPrinterStop { get; set; }
-        int cCountOfPrintjobs { get; }
-        void cCombineAll();
-    }
-
     public class clsPDFCreatorOptions
     {
         public int UseAutosave;
@@ -43,7 +35,7 @@ namespace PDFCreator
     public delegate void __clsPDFCreator_eReadyEventHandler();
     public delegate void __clsPDFCreator_eErrorEventHandler();
 
-    public class clsPDFCreator : _clsPDFCreator
+    public class clsPDFCreator
     {
         readonly List<List<PrintPage>> _jobs = new List<List<PrintPage>>();
         Thread _worker;
