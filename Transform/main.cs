@@ -246,8 +246,8 @@ namespace Transform
         }
         void processDirectory(string srcDir)
         {
-            String[] temp = Directory.GetFiles(srcDir, "*." + _commandLineOptions.formatExtension + "*");
-            _aryAllFile = _aryAllFile.Concat(temp).ToArray();
+            String[] files = Directory.GetFiles(srcDir, "*." + _commandLineOptions.formatExtension + "*");
+            _aryAllFile = _aryAllFile.Concat(files).ToArray();
 
             String[] directories = Directory.GetDirectories(srcDir);
             foreach (string subDir in directories)
@@ -394,23 +394,23 @@ namespace Transform
         public string option = "";
         protected clsPDFCreatorOptions preparePrinterOption(Format outputFormat)
         {
-            clsPDFCreatorOptions textOptions = _pdfCreator.cOptions;
-            textOptions.UseAutosave = 1;
-            textOptions.UseAutosaveDirectory = 1;
-            textOptions.AutosaveDirectory = Path.GetDirectoryName(outputFile);
-            textOptions.AutosaveStartStandardProgram = 0;
-            textOptions.AllowSpecialGSCharsInFilenames = 0;
-            textOptions.AutosaveFormat = (int)outputFormat;
+            clsPDFCreatorOptions printerOptions = _pdfCreator.cOptions;
+            printerOptions.UseAutosave = 1;
+            printerOptions.UseAutosaveDirectory = 1;
+            printerOptions.AutosaveDirectory = Path.GetDirectoryName(outputFile);
+            printerOptions.AutosaveStartStandardProgram = 0;
+            printerOptions.AllowSpecialGSCharsInFilenames = 0;
+            printerOptions.AutosaveFormat = (int)outputFormat;
             if (outputFormat == Format.JPEG)
             {
-                textOptions.PDFCompressionColorCompressionChoice = 5;
-                textOptions.JPEGResolution = 300;
+                printerOptions.PDFCompressionColorCompressionChoice = 5;
+                printerOptions.JPEGResolution = 300;
             }
             if (outputFormat == Format.PDF)
             {
-                textOptions.PDFCompressionColorCompressionChoice = 5;
+                printerOptions.PDFCompressionColorCompressionChoice = 5;
             }
-            return textOptions;
+            return printerOptions;
         }
 
         public virtual void printToPDF()
@@ -441,10 +441,10 @@ namespace Transform
                                 + fiRF.Extension.Replace(".", "");
 
             ResultImageFileName += "%d.jpg";
-            PrecessJob(InputFile, false, ResultImageFileName, Arguments);
+            ProcessJob(InputFile, false, ResultImageFileName, Arguments);
             return images;
         }
-        private IList<string> PrecessJob(string InputFile, bool deletePDF, string filename, string Arguments)
+        private IList<string> ProcessJob(string InputFile, bool deletePDF, string filename, string Arguments)
         {
             string GSPath = @"C:\Program Files (x86)\gs\gs9.00\bin";
             IList<string> internalResults = new List<string>();
@@ -470,10 +470,8 @@ namespace Transform
 
         public string getFileNameNoExtendtion(string fileName)
         {
-            int start = 0;
             int end = fileName.LastIndexOf('.');
-            string LogFileName = fileName.Substring(start, end);
-            return LogFileName;
+            return fileName.Substring(0, end);
         }
 
     }
@@ -506,8 +504,8 @@ namespace Transform
         }
         public static string getSourceFileDir(string fileName)
         {
-            int store = fileName.LastIndexOf(Path.DirectorySeparatorChar);
-            return fileName.Substring(0, store);
+            int lastSeparator = fileName.LastIndexOf(Path.DirectorySeparatorChar);
+            return fileName.Substring(0, lastSeparator);
         }
         public static string getOutputFileName(string fileName, CommandLineOptions opt)
         {
@@ -563,8 +561,7 @@ namespace Transform
         public static CommandLineOptions handleOption(String[] args, string headingInfo, string formatExtension, string toolName)
         {
             CommandLineOptions ops = new CommandLineOptions();
-            CommandLineParser parser;
-            parser = new CommandLineParser(new CommandLineParserSettings(Console.Error));
+            CommandLineParser parser = new CommandLineParser(new CommandLineParserSettings(Console.Error));
             ops.headingInfo = headingInfo;
             ops.formatExtension = formatExtension;
             ops.toolName = toolName;

@@ -14,12 +14,12 @@ namespace doc2pdf
     {
         public override void printToPDF()
         {
-            clsPDFCreatorOptions magicPrinterOptions=null  ;
-            if (this.option.ToLower()=="pdf")  magicPrinterOptions = preparePrinterOption (Format.PDF);
-            if (this.option.ToLower()=="" || this.option.ToLower()=="pdfa") magicPrinterOptions = preparePrinterOption (Format.PDFA);
-            if (this.option.ToLower()=="jpg") magicPrinterOptions = preparePrinterOption (Format.JPG);
-            magicPrinterOptions.AutosaveFilename = Path.GetFileNameWithoutExtension(outputFile);
-            _pdfCreator.cOptions=magicPrinterOptions;
+            clsPDFCreatorOptions printerOptions=null  ;
+            if (this.option.ToLower()=="pdf")  printerOptions = preparePrinterOption (Format.PDF);
+            if (this.option.ToLower()=="" || this.option.ToLower()=="pdfa") printerOptions = preparePrinterOption (Format.PDFA);
+            if (this.option.ToLower()=="jpg") printerOptions = preparePrinterOption (Format.JPEG);
+            printerOptions.AutosaveFilename = Path.GetFileNameWithoutExtension(outputFile);
+            _pdfCreator.cOptions=printerOptions;
             File.Copy(sourceFile, _tempSourceFile);
             Util.log ("=============================================");
             Util.log ("開始轉置：" + sourceFile + " => " + outputFile) ;

@@ -54,7 +54,7 @@ namespace doc2pdf
                             RegistryKey uninstall = curVersion.OpenSubKey("Uninstall");
                             string[] ss = uninstall.GetSubKeyNames();
 
-                            string uninstallString = "";
+                            string uninstallMessage = "";
                             string searchName = "PDFCreator";
 
                             Boolean checkPass = false;//check version pass
@@ -74,7 +74,7 @@ namespace doc2pdf
                                             {
                                                 string uninstallCommand = sfwDev.GetValue("UninstallString").ToString();
 
-                                                Console.WriteLine(uninstallString);
+                                                Console.WriteLine(uninstallMessage);
 
                                                 System.Diagnostics.Process deapp = new System.Diagnostics.Process();
                                                 deapp.StartInfo.FileName = uninstallCommand;

@@ -33,9 +33,9 @@ namespace doc2pdf
         {
             string printerName = "";
 
-            ManagementObjectSearcher objPrintices = new ManagementObjectSearcher("Select * From Win32_Printer Where Default = True");
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * From Win32_Printer Where Default = True");
 
-            using (ManagementObjectCollection printers = objPrintices.Get())
+            using (ManagementObjectCollection printers = searcher.Get())
             {
                 foreach (ManagementObject printer in printers)
                 {
@@ -49,19 +49,15 @@ namespace doc2pdf
         //取得來源檔案所在目錄名稱
         public static string getSourceFileDir(string fileName)
         {
-            int x = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
-            return fileName.Substring(0, x);
+            int lastSeparator = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+            return fileName.Substring(0, lastSeparator);
 
         }
 
         //取得轉置後PDF檔名稱
         public static string getOutputFileName(string fileName)
         {
-            string res;
-
-            res = System.IO.Path.GetDirectoryName(fileName) + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileNameWithoutExtension(fileName) + ".pdf";
-
-            return res;
+            return System.IO.Path.GetDirectoryName(fileName) + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileNameWithoutExtension(fileName) + ".pdf";
         }
 
         //終止正在執行之應用程式
@@ -84,9 +80,9 @@ namespace doc2pdf
             Console.WriteLine(str);
             if (logFile != "")
             {
-                StreamWriter foobar = new StreamWriter(logFile, true);
-                foobar.WriteLine(str);
-                foobar.Close();
+                StreamWriter sw = new StreamWriter(logFile, true);
+                sw.WriteLine(str);
+                sw.Close();
             }
         }
 

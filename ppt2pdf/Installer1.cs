@@ -35,9 +35,9 @@ namespace ppt2pdf
                 switch (softwareList[i])
                 {
                     case "DynaComware":
-                        bool flag = false;
-                        flag = searchProducts("DynaDoc Free Reader", false);
-                        if (!flag) installSoftware(softwareList[i]);
+                        bool isInstalled = false;
+                        isInstalled = searchProducts("DynaDoc Free Reader", false);
+                        if (!isInstalled) installSoftware(softwareList[i]);
                         break;
                     case "PDFCreator":
                         //檢查PDFCreator 是否存在(version<>'1.2.2').若存在解除安裝
@@ -60,10 +60,10 @@ namespace ppt2pdf
                                     {
                                         try
                                         {
-                                            string humeCommand = softKey.GetValue("UninstallString").ToString();
+                                            string uninstallCommand = softKey.GetValue("UninstallString").ToString();
                                             Console.WriteLine(uninstallMessage);
                                             Process appUnInsProcess = new Process();
-                                            appUnInsProcess.StartInfo.FileName = humeCommand;
+                                            appUnInsProcess.StartInfo.FileName = uninstallCommand;
                                             appUnInsProcess.StartInfo.UseShellExecute = false;
                                             appUnInsProcess.Start();
                                             appUnInsProcess.WaitForExit();
@@ -145,7 +145,7 @@ namespace ppt2pdf
             else
                 rk = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall");
             String[] productKeyNames = rk.GetSubKeyNames();
-            bool flag = false;
+            bool isInstalled = false;
             for (int i = 0; i < productKeyNames.Length; i++)
             {
                 try
@@ -160,7 +160,7 @@ namespace ppt2pdf
                     {
                         if (Key.GetValue("DisplayName").ToString().StartsWith(ApplicationName))
                         {
-                            flag = true;
+                            isInstalled = true;
                             i = productKeyNames.Length;
                         }
                     }
@@ -170,7 +170,7 @@ namespace ppt2pdf
 
                 }
             }
-            return flag;
+            return isInstalled;
         }
         #endregion
         

@@ -17,11 +17,11 @@ namespace ppt2pdf
             if(options.verbose)
             	Console.WriteLine("記錄檔：" + options.logFile);
             
-            TransformManager pptTransformer = new TransformManager(options,new PPTTransformer());
+            TransformManager transformManager = new TransformManager(options,new PPTTransformer());
             
-            pptTransformer.performTransform();
+            transformManager.performTransform();
             
-            while(pptTransformer.Finalized != true)
+            while(transformManager.Finalized != true)
             {
             	Thread.Sleep(250);
             }

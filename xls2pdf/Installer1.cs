@@ -33,24 +33,24 @@ namespace xls2pdf
                         if (!chkDyna) installSoftware(softwareList[i]);
                         break;
                     case "PDFCreator":
-                        RegistryKey uninstallSoftlist = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall");
-                        string[] unSoftlist = uninstallSoftlist.GetSubKeyNames();
+                        RegistryKey uninstallKey = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall");
+                        string[] softwareKeyNames = uninstallKey.GetSubKeyNames();
                         bool noUpdate = false;
-                        string UninstallCmd = "";
+                        string uninstallMessage = "";
                         string softName = "PDFCreator";
-                        for (int i1 = 0; i1 < unSoftlist.Length; i1++)
+                        for (int i1 = 0; i1 < softwareKeyNames.Length; i1++)
                         {
-                            RegistryKey uSoftkey = uninstallSoftlist.OpenSubKey(unSoftlist[i1]);
-                            if (uSoftkey.GetValue("DisplayName") != null)
+                            RegistryKey softwareKey = uninstallKey.OpenSubKey(softwareKeyNames[i1]);
+                            if (softwareKey.GetValue("DisplayName") != null)
                             {
-                                if (uSoftkey.GetValue("DisplayName").ToString() == softName)
+                                if (softwareKey.GetValue("DisplayName").ToString() == softName)
                                 {
-                                    if (uSoftkey.GetValue("DisplayVersion").ToString() != "1.2.2")
+                                    if (softwareKey.GetValue("DisplayVersion").ToString() != "1.2.2")
                                     {
                                         try
                                         {
-                                            string uninstallCmd = uSoftkey.GetValue("UninstallString").ToString();
-                                            Console.WriteLine(UninstallCmd);
+                                            string uninstallCmd = softwareKey.GetValue("UninstallString").ToString();
+                                            Console.WriteLine(uninstallMessage);
                                             Process process = new Process();
                                             process.StartInfo.FileName = uninstallCmd;
                                             process.StartInfo.UseShellExecute = false;
@@ -66,7 +66,7 @@ namespace xls2pdf
                                         installSoftware(softwareList[i]);
                                         noUpdate = true;
                                     }
-                                    else if (uSoftkey.GetValue("DisplayVersion").ToString() == "1.2.2") noUpdate = true;
+                                    else if (softwareKey.GetValue("DisplayVersion").ToString() == "1.2.2") noUpdate = true;
                                     break;
                                 }
                             }
@@ -121,31 +121,30 @@ namespace xls2pdf
 
         private static bool searchProducts(String ApplicationName, bool seatchType)
         {
-            RegistryKey uninstallSoftlist;
+            RegistryKey rootKey;
             if (seatchType)
-                uninstallSoftlist = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Installer").OpenSubKey("UserData").OpenSubKey("S-1-5-18").OpenSubKey("Products");
+                rootKey = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Installer").OpenSubKey("UserData").OpenSubKey("S-1-5-18").OpenSubKey("Products");
             else
-                uninstallSoftlist = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall");
+                rootKey = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall");
 
-            string[] unSoftlist = uninstallSoftlist.GetSubKeyNames();
+            string[] softwareKeyNames = rootKey.GetSubKeyNames();
             bool seatchResults = false;
-            string appName = "";
-            for (int i = 0; i < unSoftlist.Length; i++)
+            for (int i = 0; i < softwareKeyNames.Length; i++)
             {
                 try
                 {
-                    RegistryKey uSoftkey;
+                    RegistryKey softwareKey;
                     if (seatchType)
-                        uSoftkey = uninstallSoftlist.OpenSubKey(unSoftlist[i]).OpenSubKey("InstallProperties");
+                        softwareKey = rootKey.OpenSubKey(softwareKeyNames[i]).OpenSubKey("InstallProperties");
                     else
-                        uSoftkey = uninstallSoftlist.OpenSubKey(unSoftlist[i]);
+                        softwareKey = rootKey.OpenSubKey(softwareKeyNames[i]);
 
-                    if (uSoftkey.GetValue("DisplayName") != null)
+                    if (softwareKey.GetValue("DisplayName") != null)
                     {
-                        if (uSoftkey.GetValue("DisplayName").ToString().StartsWith(ApplicationName))
+                        if (softwareKey.GetValue("DisplayName").ToString().StartsWith(ApplicationName))
                         {
                             seatchResults = true;
-                            i = unSoftlist.Length;
+                            i = softwareKeyNames.Length;
                         }
                     }
                 }
